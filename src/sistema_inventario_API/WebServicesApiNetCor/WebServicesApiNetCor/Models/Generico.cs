@@ -1,0 +1,7 @@
+namespace WebServicesApiNetCor.Models
+{
+    public class Generico
+    {
+        public int Existe { get; set; }
+    }
+}

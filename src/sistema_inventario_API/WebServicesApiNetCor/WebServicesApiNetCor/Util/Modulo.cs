@@ -1,0 +1,9 @@
+using Dapper;
+
+namespace WebServicesApiNetCor.Util
+{
+    public static class Modulo
+    {
+        public static string connectionString = "";
+    }
+}
