@@ -137,7 +137,8 @@ class Tds(Stream stream, Sql sql)
                 else if (type == 0x01 || type == 0x03)
                 {
                     input.BaseStream.Position = input.ReadInt32(); // ALL_HEADERS
-                    Answer(type == 0x01 ? () => sql.Run(Encoding.Unicode.GetString(input.ReadBytes(message.Length)), new()) : () => Rpc(input), type == 0x01 ? 0xFD : 0xFE);
+                    if (type == 0x01) Answer(() => sql.Run(Encoding.Unicode.GetString(input.ReadBytes(message.Length)), new()), 0xFD); // SQL batch
+                    else Answer(() => Rpc(input), 0xFE);
                 }
                 else Answer(() => throw new Exception($"Message type {type} is not supported."), 0xFD);
                 Write();
@@ -183,7 +184,7 @@ class Tds(Stream stream, Sql sql)
             var (sets, changes) = run();
             foreach (var (columns, rows) in sets)
             {
-                var types = columns.Select((_, c) => rows.Any(r => r[c] is string or byte[]) ? 'S' : rows.Any(r => r[c] is double) ? 'F' : rows.Any(r => r[c] is long) ? 'I' : 'S').ToArray();
+                var types = columns.Select((_, c) => rows.Any(r => r[c] is string) ? 'S' : rows.Any(r => r[c] is double) ? 'F' : rows.Any(r => r[c] is long) ? 'I' : 'S').ToArray();
                 output.WriteByte(0x81);
                 Short(columns.Length);
                 for (int c = 0; c < columns.Length; c++)
