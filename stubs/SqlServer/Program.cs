@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
+using Result = (System.Collections.Generic.List<(string[] Columns, System.Collections.Generic.List<object[]> Rows)> Sets, int Changes);
 
 var port = 1433;
 var files = new List<string>();
@@ -39,7 +40,7 @@ class Sql
     }
 
     // Runs one T-SQL batch: the result sets it returns and the rows it changed.
-    public (List<(string[] Columns, List<object[]> Rows)> Sets, int Changes) Run(string text, Dictionary<string, object> pars)
+    public Result Run(string text, Dictionary<string, object> pars)
     {
         lock (this)
         {
@@ -74,7 +75,7 @@ class Sql
     }
 
     // Runs a stored procedure with its arguments by position (args) or by name (pars).
-    public (List<(string[] Columns, List<object[]> Rows)> Sets, int Changes) Call(string name, List<object> args, Dictionary<string, object> pars)
+    public Result Call(string name, List<object> args, Dictionary<string, object> pars)
     {
         var proc = Run("SELECT params, body FROM sys.objects WHERE type = 'P' AND name = @name COLLATE NOCASE;", new() { ["name"] = Rewrite(name).Trim('[', ']') }).Sets[0].Rows;
         if (proc.Count == 0) throw new Exception($"Could not find stored procedure '{name}'.");
@@ -147,7 +148,7 @@ class Tds(Stream stream, Sql sql)
         catch (Exception e) when (e is EndOfStreamException or IOException) { }
     }
 
-    (List<(string[] Columns, List<object[]> Rows)>, int) Rpc(BinaryReader input)
+    Result Rpc(BinaryReader input)
     {
         var length = input.ReadUInt16();
         var name = length == 0xFFFF ? (input.ReadUInt16() == 10 ? "sp_executesql" : "?") : Encoding.Unicode.GetString(input.ReadBytes(length * 2));
@@ -177,7 +178,7 @@ class Tds(Stream stream, Sql sql)
     }
 
     // Result sets as COLMETADATA and ROW tokens, then the final DONE (or DONEPROC) with the rows changed; an ERROR token on failure.
-    void Answer(Func<(List<(string[] Columns, List<object[]> Rows)> Sets, int Changes)> run, int done)
+    void Answer(Func<Result> run, int done)
     {
         try
         {
