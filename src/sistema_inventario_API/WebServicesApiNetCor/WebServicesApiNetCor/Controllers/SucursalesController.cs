@@ -14,11 +14,11 @@ namespace WebServicesApiNetCor.Controllers
     [ApiController]
     public class SucursalesController : ControllerBase
     {
-        private readonly SucursalesRepository testRepository;
+        private readonly SucursalesRepository sucursalesRepository;
 
         public SucursalesController()
         {
-            testRepository = new SucursalesRepository();
+            sucursalesRepository = new SucursalesRepository();
         }
 
         [HttpGet]
@@ -27,7 +27,7 @@ namespace WebServicesApiNetCor.Controllers
             ILog log = LogManager.GetLogger(Startup.repository.Name, typeof(Startup));
             try
             {
-                var listExiste = await testRepository.GetExistParameters();
+                var listExiste = await sucursalesRepository.GetExistParameters();
                 int existe = 0;
 
                 foreach (Generico ls in listExiste)
@@ -37,7 +37,7 @@ namespace WebServicesApiNetCor.Controllers
 
                 IEnumerable<Test> ListaTest;
                 if (existe > 0)
-                    ListaTest = await testRepository.Get();
+                    ListaTest = await sucursalesRepository.Get();
                 else {
                     log.Error("DEBE CREAR ESTRUCTURA EN BASE DE DATOS (API).");
                     ListaTest = null;
