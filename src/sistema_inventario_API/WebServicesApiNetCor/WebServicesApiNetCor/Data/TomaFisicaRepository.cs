@@ -34,9 +34,7 @@ namespace WebServicesApiNetCor.Data
 
                 try
                 {
-                    string sql = "";
-
-                    sql = string.Format("EXECUTE  [dbo].[ApiBuscarTomaFisicaMae] ");
+                    string sql = string.Format("EXECUTE  [dbo].[ApiBuscarTomaFisicaMae] ");
                     dbConnection.Open();
                     return dbConnection.Query<TomaFisicaMae>(sql);
                 }
@@ -58,9 +56,7 @@ namespace WebServicesApiNetCor.Data
                 
                 try
                 {
-                    string sql = "";
-
-                    sql = "EXECUTE  [dbo].ApiBuscarTomaFisicaPost @NumeroPagina, @CodigoBarra";
+                    string sql = "EXECUTE  [dbo].ApiBuscarTomaFisicaPost @NumeroPagina, @CodigoBarra";
                     dbConnection.Open();
                     return dbConnection.Query<TomaFisicaMae>(sql, new { NumeroPagina = numeroPagina, CodigoBarra = codigoBarra ?? "" });
                     
